@@ -10,9 +10,9 @@ namespace WandCommonView
     using System.Text;
     using System.Windows;
     using System.Windows.Input;
-    using DRAROTEC.Common.Sys;
-    using DRAROTEC.Media.Imaging;
-    using DRAROTEC.Windows;
+    using UESSE.Common.Sys;
+    using UESSE.Media.Imaging;
+    using UESSE.Windows;
 
     /// <summary>
     /// Logica di interazione per DeviceFotoSelection.xaml
@@ -101,9 +101,9 @@ namespace WandCommonView
 
             // Load errors from the settings files are collected in m_sbResMsg rather than thrown,
             // so the host can check HasMessages after construction.
-            this.WebCamSettings = DRAROTEC.Touch.Data.WebCamSettings.LoadState(DRAROTEC.Touch.Data.Utility.FileNamesUtility.GetWebCamSettingsDataFileName(this.m_sbResMsg), this.m_sbResMsg);
-            this.CloudSettings = DRAROTEC.Touch.Data.CloudSettings.LoadState(DRAROTEC.Touch.Data.Utility.FileNamesUtility.GetCloudSettingsDataFileName(this.m_sbResMsg), this.m_sbResMsg);
-            this.ImportFotoSettings = DRAROTEC.Touch.Data.ImportFotoSettings.LoadState(DRAROTEC.Touch.Data.Utility.FileNamesUtility.GetImportFotoSettingsDataFileName(this.m_sbResMsg), this.m_sbResMsg);
+            this.WebCamSettings = UESSE.Touch.Data.WebCamSettings.LoadState(UESSE.Touch.Data.Utility.FileNamesUtility.GetWebCamSettingsDataFileName(this.m_sbResMsg), this.m_sbResMsg);
+            this.CloudSettings = UESSE.Touch.Data.CloudSettings.LoadState(UESSE.Touch.Data.Utility.FileNamesUtility.GetCloudSettingsDataFileName(this.m_sbResMsg), this.m_sbResMsg);
+            this.ImportFotoSettings = UESSE.Touch.Data.ImportFotoSettings.LoadState(UESSE.Touch.Data.Utility.FileNamesUtility.GetImportFotoSettingsDataFileName(this.m_sbResMsg), this.m_sbResMsg);
 
             this.LoadCompletedCallBack = new WIADeviceHandler.LoadCompletedCallback(LoadFotoCompleted);
 
@@ -399,9 +399,9 @@ namespace WandCommonView
                 var hHandle = new System.Runtime.InteropServices.HandleRef(null, theProcess.MainWindowHandle);
                 // 5 is SW_SHOW, sent after the maximize so that the window is shown, then it is
                 // brought to the foreground.
-                DRAROTEC.Common.PInvoke.PInvokeUser32.ShowWindowAsync(hHandle, 3); // SW_SHOWMAXIMIZED
-                DRAROTEC.Common.PInvoke.PInvokeUser32.ShowWindowAsync(hHandle, 5);
-                DRAROTEC.Common.PInvoke.PInvokeUser32.SetForegroundWindow(theProcess.MainWindowHandle);
+                UESSE.Common.PInvoke.PInvokeUser32.ShowWindowAsync(hHandle, 3); // SW_SHOWMAXIMIZED
+                UESSE.Common.PInvoke.PInvokeUser32.ShowWindowAsync(hHandle, 5);
+                UESSE.Common.PInvoke.PInvokeUser32.SetForegroundWindow(theProcess.MainWindowHandle);
             }
         }
 
@@ -544,9 +544,9 @@ namespace WandCommonView
                 var webcamWnd = new WebCamWindow();
                 webcamWnd.Owner = this.m_ParentWnd;
 
-                webcamWnd.Commessa = new DRAROTEC.Touch.Data.Commessa(false);
+                webcamWnd.Commessa = new UESSE.Touch.Data.Commessa(false);
                 webcamWnd.ShowDialog();
-                foreach (DRAROTEC.Touch.Data.Fotografia f in webcamWnd.Commessa.Fotografie)
+                foreach (UESSE.Touch.Data.Fotografia f in webcamWnd.Commessa.Fotografie)
                 {
                     f.IsItemSelezionato = this.IsStandAloneMode;
                     f.ItemDescr = f.Descrizione;
@@ -578,7 +578,7 @@ namespace WandCommonView
             e.Handled = true;
             if (!this.IsTwainDeviceAvailable)
             {
-                this.CameraDevice.Message = DRAROTEC.Media.Imaging.Properties.Resources.APPSTR_NONE_WIADEVICE;
+                this.CameraDevice.Message = UESSE.Media.Imaging.Properties.Resources.APPSTR_NONE_WIADEVICE;
                 return;
             }
 
@@ -682,7 +682,7 @@ namespace WandCommonView
             if (!this.CloudSettings.StateSaved)
             {
                 this.POPUP_CLOUD_SETTINGS.DataContext = null;
-                this.CloudSettings = DRAROTEC.Touch.Data.CloudSettings.LoadState(DRAROTEC.Touch.Data.Utility.FileNamesUtility.GetCloudSettingsDataFileName(this.m_sbResMsg), this.m_sbResMsg);
+                this.CloudSettings = UESSE.Touch.Data.CloudSettings.LoadState(UESSE.Touch.Data.Utility.FileNamesUtility.GetCloudSettingsDataFileName(this.m_sbResMsg), this.m_sbResMsg);
                 this.POPUP_CLOUD_SETTINGS.DataContext = this.CloudSettings;
             }
 
@@ -691,7 +691,7 @@ namespace WandCommonView
 
         private void CB_WATCHER_FILTER_BY_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            if (this.CB_WATCHER_FILTER_BY.SelectedItem is DRAROTEC.Data.ItemBase itemBaseSel)
+            if (this.CB_WATCHER_FILTER_BY.SelectedItem is UESSE.Data.ItemBase itemBaseSel)
             {
                 this.CloudSettings.FileWatcherFilterSelectedIndex = this.CB_WATCHER_FILTER_BY.SelectedIndex;
                 var szFilter = itemBaseSel.Tag as string;
@@ -749,7 +749,7 @@ namespace WandCommonView
 
         public Xceed.Wpf.DataGrid.DataGridControl XCeedDGFotoDevice => this.XCEED_DATAGRID_FOTO_DEVICE;
 
-        public DRAROTEC.Media.Imaging.WIADevice CameraDevice => this.WIA_HANDLER.CameraDevice;
+        public UESSE.Media.Imaging.WIADevice CameraDevice => this.WIA_HANDLER.CameraDevice;
 
         /// <summary>
         /// The mode has only two states, and StandAlone is the default because it is the enum's
@@ -810,7 +810,7 @@ namespace WandCommonView
             if (!this.WebCamSettings.StateSaved)
             {
                 this.POPUP_WEBCAM_SETTINGS.DataContext = null;
-                this.WebCamSettings = DRAROTEC.Touch.Data.WebCamSettings.LoadState(DRAROTEC.Touch.Data.Utility.FileNamesUtility.GetWebCamSettingsDataFileName(this.m_sbResMsg), this.m_sbResMsg);
+                this.WebCamSettings = UESSE.Touch.Data.WebCamSettings.LoadState(UESSE.Touch.Data.Utility.FileNamesUtility.GetWebCamSettingsDataFileName(this.m_sbResMsg), this.m_sbResMsg);
                 this.POPUP_WEBCAM_SETTINGS.DataContext = this.WebCamSettings;
             }
 
@@ -819,7 +819,7 @@ namespace WandCommonView
 
         private void CB_CAMERA_WATCHER_FILTER_BY_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            if (this.CB_CAMERA_WATCHER_FILTER_BY.SelectedItem is DRAROTEC.Data.ItemBase itemBaseSel)
+            if (this.CB_CAMERA_WATCHER_FILTER_BY.SelectedItem is UESSE.Data.ItemBase itemBaseSel)
             {
                 this.WebCamSettings.FileWatcherFilterSelectedIndex = this.CB_CAMERA_WATCHER_FILTER_BY.SelectedIndex;
                 var szFilter = itemBaseSel.Tag as string;
@@ -893,23 +893,23 @@ namespace WandCommonView
             }
         }
 
-        private DRAROTEC.Touch.Data.WebCamSettings m_WebCamSettings;
+        private UESSE.Touch.Data.WebCamSettings m_WebCamSettings;
 
-        public DRAROTEC.Touch.Data.WebCamSettings WebCamSettings
+        public UESSE.Touch.Data.WebCamSettings WebCamSettings
         {
             get =>this.m_WebCamSettings; set => this.m_WebCamSettings = value;
         }
 
-        private DRAROTEC.Touch.Data.CloudSettings m_CloudSettings;
+        private UESSE.Touch.Data.CloudSettings m_CloudSettings;
 
-        public DRAROTEC.Touch.Data.CloudSettings CloudSettings
+        public UESSE.Touch.Data.CloudSettings CloudSettings
         {
             get =>this.m_CloudSettings; set => this.m_CloudSettings = value;
         }
 
-        private DRAROTEC.Touch.Data.ImportFotoSettings m_ImportFotoSettings;
+        private UESSE.Touch.Data.ImportFotoSettings m_ImportFotoSettings;
 
-        public DRAROTEC.Touch.Data.ImportFotoSettings ImportFotoSettings
+        public UESSE.Touch.Data.ImportFotoSettings ImportFotoSettings
         {
             get =>this.m_ImportFotoSettings; set => this.m_ImportFotoSettings = value;
         }
@@ -925,7 +925,7 @@ namespace WandCommonView
                     // In stand-alone mode the grid selection is copied into IsItemSelezionato, the
                     // flag that RemoveImportedImmaginiTrasferiteItemsAndFiles and the host rely
                     // on.
-                    foreach (DRAROTEC.Media.Imaging.ImageData fData in this.XCEED_DATAGRID_FOTO_DEVICE.SelectedItems)
+                    foreach (UESSE.Media.Imaging.ImageData fData in this.XCEED_DATAGRID_FOTO_DEVICE.SelectedItems)
                     {
                         fData.IsItemSelezionato = true;
                     }

@@ -124,7 +124,7 @@ namespace WandCommonView
                     {
                         // The failure text goes at the start of ResultMessage, ahead of whatever
                         // the copy added.
-                        ResultMessage.Insert(0, Resources.USRMSGTXT_IMPORT_IMAGE_FROM_CLIPBOARD_FAILED + Environment.NewLine);
+                        ResultMessage.Insert(0, Properties.Resources.USRMSGTXT_IMPORT_IMAGE_FROM_CLIPBOARD_FAILED + Environment.NewLine);
                     }
                     // The description is returned even when the copy fails.
                     sImageDescr = image.ItemDescr;

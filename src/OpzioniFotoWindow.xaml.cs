@@ -3,17 +3,17 @@ using System.Text;
 using System.Windows;
 using System.ComponentModel;
 using System.Windows.Media;
-using DRAROTEC.Windows;
+using UESSE.Windows;
 using System.Runtime;
 using System.IO;
 using System.Reflection;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using DRAROTEC.Touch.Data;
-using DRAROTEC.Windows.Controls.ExtendedControls;
+using UESSE.Touch.Data;
+using UESSE.Windows.Controls.ExtendedControls;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;
-using DRAROTEC.Media.Imaging;
+using UESSE.Media.Imaging;
 
 namespace WandCommonView
 {

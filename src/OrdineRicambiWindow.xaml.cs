@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Reflection;
 using UESSE.Windows;
-using UESSE.Touch.Windows.Compatibility;
 using System.ComponentModel;
 using UESSE.Touch.Data;
 using UESSE.Touch.Windows.Controls;
