@@ -409,17 +409,16 @@ namespace WandCommonView
             this.m_sbResMsg.AppendLine(Properties.Resources.USRMSGTXT_FILEWATCHER_ERROR)
                 .Append(e.GetException().Message);
 
-        private void OnWatcherFileRenamed(object sender, RenamedEventArgs e)
-        {
-            this.AddImage(e.FullPath, true);
-            this.CameraDevice.HaImmaginiTrasferite = true;
-        }
+        private void OnWatcherFileRenamed(object sender, RenamedEventArgs e) => this.OnWatcherFileCreated(sender, e);
 
-        private void OnWatcherFileCreated(object sender, FileSystemEventArgs e)
-        {
-            this.AddImage(e.FullPath, true);
-            this.CameraDevice.HaImmaginiTrasferite = true;
-        }
+        private void OnWatcherFileCreated(object sender, FileSystemEventArgs e) =>
+        this.Dispatcher.BeginInvoke(
+                    new Action(() =>
+                    {
+                        this.AddImage(e.FullPath, true);
+                        this.CameraDevice.HaImmaginiTrasferite = true;
+                    }),
+                    System.Windows.Threading.DispatcherPriority.Background);
 
         public void OnWatcherWebcamAppFileError(object sender, ErrorEventArgs e) =>
             this.m_sbResMsg.AppendLine(Properties.Resources.USRMSGTXT_WEBCAM_APP_FILEWATCHER_ERROR)

@@ -77,6 +77,7 @@ namespace WandCommonView
             set
             {
                 m_IsAcquireFromFileButtonVisible = value;
+                USRCTRL_DEVFOTOSEL.IsAcquireFromFileButtonVisible = value;
             }
         }
 
@@ -86,10 +87,11 @@ namespace WandCommonView
             set
             {
                 m_IsAcquireFromTwainButtonVisible = value;
+                USRCTRL_DEVFOTOSEL.IsAcquireFromTwainButtonVisible = value;
             }
         }
 
-        public bool IsTwainDeviceAvailable { get; set; }
+        public bool IsTwainDeviceAvailable { get { return USRCTRL_DEVFOTOSEL.IsTwainDeviceAvailable; } set { USRCTRL_DEVFOTOSEL.IsTwainDeviceAvailable = value; } }
 
         public bool AcquireFromTwainDevice { get; set; }
 

@@ -403,13 +403,12 @@ namespace WandCommonView
             int iRowCount = 0;
             int iMaxRowLoaded = 0;
             // Loads pratiche when hosted and lavorazioni otherwise, capped at
-            // MaxRowLoadedResultSetInternalFixed. The count outputs go crossed into RowLoaded and
-            // RowCount as below.
+            // MaxRowLoadedResultSetInternalFixed.
             bool bRes = m_DataHandler.Load(IsHosted ? LoadTypes.Pratiche : LoadTypes.Lavorazioni, 0, 0, Commesse, false, bApplicaFiltri, 
                 HandleData.MaxRowLoadedResultSetInternalFixed, out iRowCount, out iMaxRowLoaded, ResultMessage, false);
 
-            RowLoaded = iRowCount;
-            RowCount = iMaxRowLoaded;
+            RowLoaded = iMaxRowLoaded;
+            RowCount = iRowCount;
             return bRes;
         }
 

@@ -195,6 +195,10 @@ namespace UESSE.Touch.Data
             set
             {
                 Set(ref m_PresetDataEntrata, value);
+                foreach (string sName in new[] { "Scegli", "Oggi", "Ultimi2Giorni", "QuestaSettimana", "MeseCorrente", "UltimoMese" })
+                {
+                    OnPropertyChanged("IsDataEntrata" + sName);
+                }
                 DateTime oggi = DateTime.Today;
                 switch (value)
                 {
@@ -214,6 +218,10 @@ namespace UESSE.Touch.Data
             set
             {
                 Set(ref m_PresetDataConsegna, value);
+                foreach (string sName in new[] { "Scegli", "Oggi", "Entro2Giorni", "Entro1Settimana", "Entro2Settimane" })
+                {
+                    OnPropertyChanged("IsDataConsegna" + sName);
+                }
                 DateTime oggi = DateTime.Today;
                 int[] entroGiorni = { 0, 0, 2, 7, 14 };
                 if (value != PresetDataConsegna.Scegli)
@@ -223,6 +231,19 @@ namespace UESSE.Touch.Data
                 }
             }
         }
+
+        // The preset radio buttons: each is checked while its preset is chosen, and chooses it.
+        [XmlIgnore] public bool IsDataEntrataScegli { get { return DataEntrataPreset == PresetDataEntrata.Scegli; } set { if (value) { DataEntrataPreset = PresetDataEntrata.Scegli; } } }
+        [XmlIgnore] public bool IsDataEntrataOggi { get { return DataEntrataPreset == PresetDataEntrata.Oggi; } set { if (value) { DataEntrataPreset = PresetDataEntrata.Oggi; } } }
+        [XmlIgnore] public bool IsDataEntrataUltimi2Giorni { get { return DataEntrataPreset == PresetDataEntrata.Ultimi2Giorni; } set { if (value) { DataEntrataPreset = PresetDataEntrata.Ultimi2Giorni; } } }
+        [XmlIgnore] public bool IsDataEntrataQuestaSettimana { get { return DataEntrataPreset == PresetDataEntrata.QuestaSettimana; } set { if (value) { DataEntrataPreset = PresetDataEntrata.QuestaSettimana; } } }
+        [XmlIgnore] public bool IsDataEntrataMeseCorrente { get { return DataEntrataPreset == PresetDataEntrata.MeseCorrente; } set { if (value) { DataEntrataPreset = PresetDataEntrata.MeseCorrente; } } }
+        [XmlIgnore] public bool IsDataEntrataUltimoMese { get { return DataEntrataPreset == PresetDataEntrata.UltimoMese; } set { if (value) { DataEntrataPreset = PresetDataEntrata.UltimoMese; } } }
+        [XmlIgnore] public bool IsDataConsegnaScegli { get { return DataPrevistaConsegnaPreset == PresetDataConsegna.Scegli; } set { if (value) { DataPrevistaConsegnaPreset = PresetDataConsegna.Scegli; } } }
+        [XmlIgnore] public bool IsDataConsegnaOggi { get { return DataPrevistaConsegnaPreset == PresetDataConsegna.Oggi; } set { if (value) { DataPrevistaConsegnaPreset = PresetDataConsegna.Oggi; } } }
+        [XmlIgnore] public bool IsDataConsegnaEntro2Giorni { get { return DataPrevistaConsegnaPreset == PresetDataConsegna.Entro2Giorni; } set { if (value) { DataPrevistaConsegnaPreset = PresetDataConsegna.Entro2Giorni; } } }
+        [XmlIgnore] public bool IsDataConsegnaEntro1Settimana { get { return DataPrevistaConsegnaPreset == PresetDataConsegna.Entro1Settimana; } set { if (value) { DataPrevistaConsegnaPreset = PresetDataConsegna.Entro1Settimana; } } }
+        [XmlIgnore] public bool IsDataConsegnaEntro2Settimane { get { return DataPrevistaConsegnaPreset == PresetDataConsegna.Entro2Settimane; } set { if (value) { DataPrevistaConsegnaPreset = PresetDataConsegna.Entro2Settimane; } } }
 
         /// <summary>One line telling the filters in force, for the popup's summary.</summary>
         [XmlIgnore]
