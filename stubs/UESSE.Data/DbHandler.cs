@@ -86,6 +86,11 @@ CREATE TABLE Locks(PraCod TEXT PRIMARY KEY, Postazione TEXT NOT NULL, DataLock T
                 {
                     m_sConnString = sConnString;
                 }
+                if (m_sConnString.Length == 0)
+                {
+                    sbMsg.AppendLine("Nessuna stringa di connessione al database");
+                    return false;
+                }
                 m_Connection = new SqliteConnection(m_sConnString);
                 m_Connection.Open();
                 using (var cmd = new SqliteCommand("SELECT COUNT(*) FROM sqlite_master", m_Connection))

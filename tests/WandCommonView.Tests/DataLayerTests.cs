@@ -57,6 +57,11 @@ namespace WandCommonView.Tests
             Assert.False(m_HandleData.DbHandler.TryOpenOltreDbConn("", m_sbMsg));
             Assert.NotEqual(0, m_sbMsg.Length);
             Assert.False(m_HandleData.LoadStatiPratica(new StringBuilder()));
+
+            var sbNone = new StringBuilder();
+            m_HandleData.DbHandler.SetOltreDbConnString("", DbLogIn.SqlServer);
+            Assert.False(m_HandleData.LoadOpzioniFoto(sbNone));
+            Assert.NotEqual(0, sbNone.Length);
         }
 
         [Fact]
