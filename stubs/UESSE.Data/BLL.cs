@@ -106,12 +106,11 @@ namespace UESSE.Touch.Data
         /// <summary>Reads the database's name and layout; false while no connection string is set.</summary>
         public bool LoadCurrentDatabaseInfo()
         {
-            var info = new DbInfo();
             if (HandleData == null || HandleData.DbHandler.GetOltreDbConnectionString().Length == 0)
             {
                 return false;
             }
-            info.DbName = HandleData.DbHandler.GetOltreDbName();
+            var info = new DbInfo { DbName = HandleData.DbHandler.GetOltreDbName() };
             bool bOk = HandleData.DbHandler.Execute(new StringBuilder(), tran =>
                 info.DbHasFILESTREAMColumns = Convert.ToInt64(DbHandler.Command(tran, "SELECT COUNT(*) FROM pragma_table_info('Fotografie') WHERE name = 'FotoStream'").ExecuteScalar()) > 0);
             CurrentDbInfo = info;

@@ -53,6 +53,7 @@ namespace UESSE.Touch.Data
             IsNew = bIsNew;
         }
 
+        [Browsable(false)]
         public bool IsNew { get; private set; }
 
         public string PraCod
