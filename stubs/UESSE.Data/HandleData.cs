@@ -295,18 +295,8 @@ namespace UESSE.Touch.Data
         public bool LoadFotografie(Fotografie fotografie, string sCmd, StringBuilder sbMsg, int iTimeout)
         {
             fotografie.Clear();
-            return DbHandler.Execute(sbMsg, tran =>
-            {
-                var cmd = DbHandler.Command(tran, sCmd);
-                cmd.CommandTimeout = iTimeout;
-                using (var reader = cmd.ExecuteReader())
-                {
-                    while (reader.Read())
-                    {
-                        fotografie.Add(new Fotografia { FotoCod = reader.GetInt64(0), PraCod = reader.FieldCount > 1 ? reader.GetString(1) : string.Empty });
-                    }
-                }
-            });
+            return ReadRows(sCmd, iTimeout, sbMsg, reader =>
+                fotografie.Add(new Fotografia { FotoCod = reader.GetInt64(0), PraCod = reader.FieldCount > 1 ? reader.GetString(1) : string.Empty }));
         }
 
         /// <summary>The stored photo that cmd reads for foto's code, decoded (with its thumbnail when bCreateThumbnail).</summary>
@@ -340,6 +330,12 @@ namespace UESSE.Touch.Data
         public bool LoadDocsImmagine(ObservableCollection<Immagine> immagini, string sCmd, StringBuilder sbMsg, int iTimeout)
         {
             immagini.Clear();
+            return ReadRows(sCmd, iTimeout, sbMsg, reader => immagini.Add(new Immagine { DocImgCod = reader.GetInt64(0) }));
+        }
+
+        /// <summary>Runs a caller's command with the given timeout, handing on each row it reads.</summary>
+        private bool ReadRows(string sCmd, int iTimeout, StringBuilder sbMsg, Action<SqliteDataReader> readRow)
+        {
             return DbHandler.Execute(sbMsg, tran =>
             {
                 var cmd = DbHandler.Command(tran, sCmd);
@@ -348,7 +344,7 @@ namespace UESSE.Touch.Data
                 {
                     while (reader.Read())
                     {
-                        immagini.Add(new Immagine { DocImgCod = reader.GetInt64(0) });
+                        readRow(reader);
                     }
                 }
             });
