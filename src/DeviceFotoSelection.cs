@@ -424,9 +424,7 @@ namespace WandCommonView
             this.m_sbResMsg.AppendLine(Properties.Resources.USRMSGTXT_WEBCAM_APP_FILEWATCHER_ERROR)
                 .Append(e.GetException().Message);
 
-        private void OnWatcherWebcamAppFileRenamed(object sender, RenamedEventArgs e)
-        {
-        }
+        private void OnWatcherWebcamAppFileRenamed(object sender, RenamedEventArgs e) => this.OnWatcherWebcamAppFileCreated(sender, e);
 
         /// <summary>
         /// Raised on a watcher thread, so the work is posted to the Dispatcher because it touches
