@@ -40,6 +40,7 @@ CREATE TABLE VociOrdiniRicambi(VoceCod INTEGER PRIMARY KEY, NumeroOrdine INTEGER
 CREATE TABLE Locks(PraCod TEXT PRIMARY KEY, Postazione TEXT NOT NULL, DataLock TEXT NOT NULL);";
 
         private SqliteConnection m_Connection;
+        private readonly object m_ExecuteLock = new object();
         private string m_sConnString = string.Empty;
 
         public SqliteConnectionStringBuilder SqlConnectionStringFromIni { get; } = new SqliteConnectionStringBuilder();
@@ -176,27 +177,33 @@ CREATE TABLE Locks(PraCod TEXT PRIMARY KEY, Postazione TEXT NOT NULL, DataLock T
             });
         }
 
-        /// <summary>Runs work on the open connection in one transaction; a failure is told in sbMsg.</summary>
+        /// <summary>
+        /// Runs work on the open connection in one transaction; a failure is told in sbMsg.
+        /// One transaction at a time: a call from another thread waits for the running one.
+        /// </summary>
         public bool Execute(StringBuilder sbMsg, Action<SqliteTransaction> work)
         {
-            SqliteConnection conn = GetOpenConnection(sbMsg);
-            if (conn == null)
+            lock (m_ExecuteLock)
             {
-                return false;
-            }
-            try
-            {
-                using (var tran = conn.BeginTransaction())
+                SqliteConnection conn = GetOpenConnection(sbMsg);
+                if (conn == null)
                 {
-                    work(tran);
-                    tran.Commit();
+                    return false;
                 }
-                return true;
-            }
-            catch (Exception ex) when (ex is SqliteException || ex is InvalidOperationException || ex is FormatException)
-            {
-                sbMsg.AppendLine(ex.Message);
-                return false;
+                try
+                {
+                    using (var tran = conn.BeginTransaction())
+                    {
+                        work(tran);
+                        tran.Commit();
+                    }
+                    return true;
+                }
+                catch (Exception ex) when (ex is SqliteException || ex is InvalidOperationException || ex is FormatException)
+                {
+                    sbMsg.AppendLine(ex.Message);
+                    return false;
+                }
             }
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
 using UESSE.Touch.Data;
 using Xunit;
@@ -195,6 +196,19 @@ namespace WandCommonView.Tests
                 }
             }
             Assert.NotEqual(0, m_sbMsg.Length);
+        }
+
+        [Fact]
+        public void AQueryOnAWorkerWaitsForTheTransactionThatIsRunning()
+        {
+            m_HandleData.DbHandler.TryOpenOltreDbConn("", m_sbMsg);
+            Task<bool> worker = null;
+            Assert.True(m_HandleData.DbHandler.Execute(m_sbMsg, tran =>
+            {
+                worker = Task.Run(() => m_HandleData.DbHandler.Execute(new StringBuilder(), t => DbHandler.Command(t, "SELECT FotoCod FROM Fotografie").ExecuteScalar()));
+                Assert.False(worker.Wait(300));
+            }), m_sbMsg.ToString());
+            Assert.True(worker.Result);
         }
     }
 }
