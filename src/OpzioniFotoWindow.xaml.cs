@@ -687,7 +687,10 @@ namespace WandCommonView
                 if (CHKBOX_ANCHE_DOCIMG_SALVATI.IsChecked == true) 
                 {
                     DoResizeDocImg();
-                    return;
+                    if (IsResizingImmagini)
+                    {
+                        return;
+                    }
                 }
             }
             
