@@ -354,7 +354,7 @@ namespace WandCommonView.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to E-mail di ...[{0}].
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         public static string APPSTR_PLACEHOLDER_PARAM1 {
             get {

@@ -17,6 +17,7 @@ namespace WandCommonView.Tests
             {
                 Assert.False(string.IsNullOrEmpty((string)property.GetValue(null)), property.Name);
             }
+            Assert.Contains(Properties.Resources.APPSTR_PLACEHOLDER_PARAM1, Properties.Resources.APPSTR_WEBCAM_SNAPSHOT_DESCR);
 
             using (Stream wav = Properties.Resources.CAMERA_CLICK)
             {
