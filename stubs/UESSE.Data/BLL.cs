@@ -172,33 +172,30 @@ namespace UESSE.Touch.Data
 
         internal void ReadFotografie(SqliteTransaction tran, string sPraCod, bool bLoadImageSource, Action<Fotografia> add)
         {
-            using (var reader = DbHandler.Command(tran, "SELECT FotoCod, Descrizione, NomeOriginale, DataScatto, Larghezza, Altezza, Foto FROM Fotografie WHERE PraCod = @p ORDER BY FotoCod",
-                                                  "@p", sPraCod).ExecuteReader())
+            DbHandler.ReadEach(DbHandler.Command(tran, "SELECT FotoCod, Descrizione, NomeOriginale, DataScatto, Larghezza, Altezza, Foto FROM Fotografie WHERE PraCod = @p ORDER BY FotoCod",
+                                                 "@p", sPraCod), reader =>
             {
-                while (reader.Read())
+                var foto = new Fotografia
                 {
-                    var foto = new Fotografia
-                    {
-                        FotoCod = reader.GetInt64(0),
-                        PraCod = sPraCod,
-                        Descrizione = reader.GetString(1),
-                        NomeOriginale = reader.GetString(2),
-                        DateTimeTaken = HandleData.ReadDate(reader, "DataScatto") ?? DateTime.MinValue,
-                        PixelWidth = reader.GetInt32(4),
-                        PixelHeight = reader.GetInt32(5),
-                        Foto = (byte[])reader.GetValue(6),
-                        IsItemDeletable = true
-                    };
-                    foto.ItemDescr = foto.Descrizione;
-                    var image = ImageManager.CreateBitmapSource(foto.Foto);
-                    foto.ImageThumbnail = ImageManager.GetResizedBitmap(image, 128);
-                    if (bLoadImageSource)
-                    {
-                        foto.ImageSource = image;
-                    }
-                    add(foto);
+                    FotoCod = reader.GetInt64(0),
+                    PraCod = sPraCod,
+                    Descrizione = reader.GetString(1),
+                    NomeOriginale = reader.GetString(2),
+                    DateTimeTaken = HandleData.ReadDate(reader, "DataScatto") ?? DateTime.MinValue,
+                    PixelWidth = reader.GetInt32(4),
+                    PixelHeight = reader.GetInt32(5),
+                    Foto = (byte[])reader.GetValue(6),
+                    IsItemDeletable = true
+                };
+                foto.ItemDescr = foto.Descrizione;
+                var image = ImageManager.CreateBitmapSource(foto.Foto);
+                foto.ImageThumbnail = ImageManager.GetResizedBitmap(image, 128);
+                if (bLoadImageSource)
+                {
+                    foto.ImageSource = image;
                 }
-            }
+                add(foto);
+            });
         }
 
         internal void SetOpzioni(Dictionary<string, string> values)

@@ -217,5 +217,17 @@ CREATE TABLE Locks(PraCod TEXT PRIMARY KEY, Postazione TEXT NOT NULL, DataLock T
             }
             return cmd;
         }
+
+        /// <summary>Runs cmd, handing on each row it reads.</summary>
+        public static void ReadEach(SqliteCommand cmd, Action<SqliteDataReader> readRow)
+        {
+            using (var reader = cmd.ExecuteReader())
+            {
+                while (reader.Read())
+                {
+                    readRow(reader);
+                }
+            }
+        }
     }
 }

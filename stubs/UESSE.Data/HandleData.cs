@@ -61,15 +61,12 @@ namespace UESSE.Touch.Data
             StatiLavorazioneVeicolo.Clear();
             return DbHandler.Execute(sbMsg, tran =>
             {
-                using (var reader = DbHandler.Command(tran, "SELECT Tipo, Descrizione FROM Stati ORDER BY Descrizione").ExecuteReader())
+                DbHandler.ReadEach(DbHandler.Command(tran, "SELECT Tipo, Descrizione FROM Stati ORDER BY Descrizione"), reader =>
                 {
-                    while (reader.Read())
-                    {
-                        var stato = new TouchItemBase { ItemDescr = reader.GetString(1) };
-                        string sTipo = reader.GetString(0);
-                        (sTipo == "Pratica" ? StatiPratica : sTipo == "Lavorazione" ? StatiLavorazione : StatiLavorazioneVeicolo).Add(stato);
-                    }
-                }
+                    var stato = new TouchItemBase { ItemDescr = reader.GetString(1) };
+                    string sTipo = reader.GetString(0);
+                    (sTipo == "Pratica" ? StatiPratica : sTipo == "Lavorazione" ? StatiLavorazione : StatiLavorazioneVeicolo).Add(stato);
+                });
             });
         }
 
@@ -82,13 +79,10 @@ namespace UESSE.Touch.Data
             }
             return DbHandler.Execute(sbMsg, tran =>
             {
-                using (var reader = DbHandler.Command(tran, "SELECT RepCod, Descrizione FROM Reparti ORDER BY Descrizione").ExecuteReader())
+                DbHandler.ReadEach(DbHandler.Command(tran, "SELECT RepCod, Descrizione FROM Reparti ORDER BY Descrizione"), reader =>
                 {
-                    while (reader.Read())
-                    {
-                        Reparti.Add(new Reparto { RepCod = reader.GetInt32(0), ItemDescr = reader.GetString(1) });
-                    }
-                }
+                    Reparti.Add(new Reparto { RepCod = reader.GetInt32(0), ItemDescr = reader.GetString(1) });
+                });
             });
         }
 
@@ -98,13 +92,10 @@ namespace UESSE.Touch.Data
             var values = new Dictionary<string, string>();
             bool bOk = DbHandler.Execute(sbMsg, tran =>
             {
-                using (var reader = DbHandler.Command(tran, "SELECT Nome, Valore FROM Opzioni").ExecuteReader())
+                DbHandler.ReadEach(DbHandler.Command(tran, "SELECT Nome, Valore FROM Opzioni"), reader =>
                 {
-                    while (reader.Read())
-                    {
-                        values[reader.GetString(0)] = reader.GetString(1);
-                    }
-                }
+                    values[reader.GetString(0)] = reader.GetString(1);
+                });
             });
             if (bOk)
             {
@@ -184,21 +175,18 @@ namespace UESSE.Touch.Data
             bool bOk = DbHandler.Execute(sbMsg, tran =>
             {
                 iCount = Convert.ToInt32(DbHandler.Command(tran, "SELECT COUNT(*) FROM (" + sSql + ")", parameters.ToArray()).ExecuteScalar());
-                using (var reader = DbHandler.Command(tran, sSql + " ORDER BY p.DataEntrata DESC, p.PraCod LIMIT @max OFFSET @skip", parameters.ToArray()).ExecuteReader())
+                DbHandler.ReadEach(DbHandler.Command(tran, sSql + " ORDER BY p.DataEntrata DESC, p.PraCod LIMIT @max OFFSET @skip", parameters.ToArray()), reader =>
                 {
-                    while (reader.Read())
+                    var commessa = new Commessa(false);
+                    ReadCommessa(reader, commessa);
+                    commessa.Lavorazione = reader.GetString(reader.GetOrdinal("Lavorazione"));
+                    if (bLoadFoto)
                     {
-                        var commessa = new Commessa(false);
-                        ReadCommessa(reader, commessa);
-                        commessa.Lavorazione = reader.GetString(reader.GetOrdinal("Lavorazione"));
-                        if (bLoadFoto)
-                        {
-                            BLL.Instance.ReadFotografie(tran, commessa.PraCod, false, commessa.Fotografie.Add);
-                        }
-                        commesse.Add(commessa);
-                        iLoaded++;
+                        BLL.Instance.ReadFotografie(tran, commessa.PraCod, false, commessa.Fotografie.Add);
                     }
-                }
+                    commesse.Add(commessa);
+                    iLoaded++;
+                });
             });
             iRowCount = iCount;
             iRowLoaded = iLoaded;
@@ -340,13 +328,7 @@ namespace UESSE.Touch.Data
             {
                 var cmd = DbHandler.Command(tran, sCmd);
                 cmd.CommandTimeout = iTimeout;
-                using (var reader = cmd.ExecuteReader())
-                {
-                    while (reader.Read())
-                    {
-                        readRow(reader);
-                    }
-                }
+                DbHandler.ReadEach(cmd, readRow);
             });
         }
 
@@ -398,13 +380,10 @@ namespace UESSE.Touch.Data
             table.Columns.Add("Operatore", typeof(string));
             bool bOk = DbHandler.Execute(sbMsg, tran =>
             {
-                using (var reader = DbHandler.Command(tran, "SELECT DataEvento, Evento, Operatore FROM EventiPratica WHERE PraCod = @p ORDER BY DataEvento", "@p", commessa.PraCod).ExecuteReader())
+                DbHandler.ReadEach(DbHandler.Command(tran, "SELECT DataEvento, Evento, Operatore FROM EventiPratica WHERE PraCod = @p ORDER BY DataEvento", "@p", commessa.PraCod), reader =>
                 {
-                    while (reader.Read())
-                    {
-                        table.Rows.Add(ReadDate(reader, "DataEvento"), reader.GetString(1), reader.GetString(2));
-                    }
-                }
+                    table.Rows.Add(ReadDate(reader, "DataEvento"), reader.GetString(1), reader.GetString(2));
+                });
             });
             commessa.History = table.DefaultView;
             return bOk;
@@ -437,34 +416,31 @@ namespace UESSE.Touch.Data
             commessa.VociOrdiniRicambi.Clear();
             return DbHandler.Execute(sbMsg, tran =>
             {
-                using (var reader = DbHandler.Command(tran, "SELECT v.*, o.PraCod, o.DataOrdine, o.Fornitore, o.Stato FROM VociOrdiniRicambi v " +
-                                                            "JOIN OrdiniRicambi o ON o.NumeroOrdine = v.NumeroOrdine WHERE o.PraCod = @p ORDER BY v.VoceCod",
-                                                            "@p", commessa.PraCod).ExecuteReader())
+                DbHandler.ReadEach(DbHandler.Command(tran, "SELECT v.*, o.PraCod, o.DataOrdine, o.Fornitore, o.Stato FROM VociOrdiniRicambi v " +
+                                                           "JOIN OrdiniRicambi o ON o.NumeroOrdine = v.NumeroOrdine WHERE o.PraCod = @p ORDER BY v.VoceCod",
+                                                           "@p", commessa.PraCod), reader =>
                 {
-                    while (reader.Read())
+                    var voce = new VoceOrdineRicambi
                     {
-                        var voce = new VoceOrdineRicambi
-                        {
-                            VoceCod = reader.GetInt64(reader.GetOrdinal("VoceCod")),
-                            PraCod = reader.GetString(reader.GetOrdinal("PraCod")),
-                            NumeroOrdineRicambi = reader.GetInt64(reader.GetOrdinal("NumeroOrdine")),
-                            CodiceCostruttore = reader.GetString(reader.GetOrdinal("CodiceCostruttore")),
-                            Descrizione = reader.GetString(reader.GetOrdinal("Descrizione")),
-                            Quantita = reader.GetDouble(reader.GetOrdinal("Quantita")),
-                            Prezzo = reader.GetDecimal(reader.GetOrdinal("Prezzo")),
-                            ScontoPerc = reader.GetDouble(reader.GetOrdinal("ScontoPerc")),
-                            DataOrdineRicambi = ReadDate(reader, "DataOrdine"),
-                            DataPrevistaConsegnaRicambio = ReadDate(reader, "DataPrevistaConsegna"),
-                            DataEffettivaConsegnaRicambio = ReadDate(reader, "DataEffettivaConsegna"),
-                            StatoOrdineRicambiAsString = reader.GetString(reader.GetOrdinal("Stato")),
-                            FornitoreOrdineRicambi = reader.GetString(reader.GetOrdinal("Fornitore")),
-                            IsRicevuto = reader.GetBoolean(reader.GetOrdinal("Ricevuto")),
-                            IsAnnullato = reader.GetBoolean(reader.GetOrdinal("Annullato"))
-                        };
-                        voce.IsModified = false;
-                        commessa.VociOrdiniRicambi.Add(voce);
-                    }
-                }
+                        VoceCod = reader.GetInt64(reader.GetOrdinal("VoceCod")),
+                        PraCod = reader.GetString(reader.GetOrdinal("PraCod")),
+                        NumeroOrdineRicambi = reader.GetInt64(reader.GetOrdinal("NumeroOrdine")),
+                        CodiceCostruttore = reader.GetString(reader.GetOrdinal("CodiceCostruttore")),
+                        Descrizione = reader.GetString(reader.GetOrdinal("Descrizione")),
+                        Quantita = reader.GetDouble(reader.GetOrdinal("Quantita")),
+                        Prezzo = reader.GetDecimal(reader.GetOrdinal("Prezzo")),
+                        ScontoPerc = reader.GetDouble(reader.GetOrdinal("ScontoPerc")),
+                        DataOrdineRicambi = ReadDate(reader, "DataOrdine"),
+                        DataPrevistaConsegnaRicambio = ReadDate(reader, "DataPrevistaConsegna"),
+                        DataEffettivaConsegnaRicambio = ReadDate(reader, "DataEffettivaConsegna"),
+                        StatoOrdineRicambiAsString = reader.GetString(reader.GetOrdinal("Stato")),
+                        FornitoreOrdineRicambi = reader.GetString(reader.GetOrdinal("Fornitore")),
+                        IsRicevuto = reader.GetBoolean(reader.GetOrdinal("Ricevuto")),
+                        IsAnnullato = reader.GetBoolean(reader.GetOrdinal("Annullato"))
+                    };
+                    voce.IsModified = false;
+                    commessa.VociOrdiniRicambi.Add(voce);
+                });
             });
         }
 
