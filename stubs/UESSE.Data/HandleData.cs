@@ -332,7 +332,7 @@ namespace UESSE.Touch.Data
             });
         }
 
-        /// <summary>The stored image that cmd reads for immagine's code, decoded into a BitmapImage over its bytes.</summary>
+        /// <summary>The stored image that cmd reads for immagine's code, decoded over its bytes.</summary>
         public bool LoadDocImmagine(Immagine immagine, string sCmd, StringBuilder sbMsg, bool bFreezeImage)
         {
             byte[] bytes = ReadBlob(sCmd, "@DocImgCod", immagine.DocImgCod, sbMsg);
@@ -341,16 +341,7 @@ namespace UESSE.Touch.Data
                 return false;
             }
             immagine.DocImmagine = bytes;
-            var image = new BitmapImage();
-            image.BeginInit();
-            image.CacheOption = BitmapCacheOption.OnLoad;
-            image.StreamSource = new MemoryStream(bytes);
-            image.EndInit();
-            if (bFreezeImage)
-            {
-                image.Freeze();
-            }
-            immagine.ImageSource = image;
+            immagine.ImageSource = ImageManager.CreateBitmapSource(bytes, bFreezeImage);
             return true;
         }
 

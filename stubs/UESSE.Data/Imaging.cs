@@ -129,14 +129,18 @@ namespace UESSE.Media.Imaging
             }
         }
 
-        public static BitmapSource CreateBitmapSource(byte[] bytes)
+        /// <summary>The encoded image decoded over its bytes; frozen unless bFreeze is false.</summary>
+        public static BitmapSource CreateBitmapSource(byte[] bytes, bool bFreeze = true)
         {
             var image = new BitmapImage();
             image.BeginInit();
             image.CacheOption = BitmapCacheOption.OnLoad;
             image.StreamSource = new MemoryStream(bytes);
             image.EndInit();
-            image.Freeze();
+            if (bFreeze)
+            {
+                image.Freeze();
+            }
             return image;
         }
 
