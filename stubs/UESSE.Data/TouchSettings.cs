@@ -195,7 +195,7 @@ namespace UESSE.Touch.Data
             set
             {
                 Set(ref m_PresetDataEntrata, value);
-                foreach (string sName in new[] { "Scegli", "Oggi", "Ultimi2Giorni", "QuestaSettimana", "MeseCorrente", "UltimoMese" })
+                foreach (string sName in Enum.GetNames(typeof(PresetDataEntrata)))
                 {
                     OnPropertyChanged("IsDataEntrata" + sName);
                 }
@@ -218,7 +218,7 @@ namespace UESSE.Touch.Data
             set
             {
                 Set(ref m_PresetDataConsegna, value);
-                foreach (string sName in new[] { "Scegli", "Oggi", "Entro2Giorni", "Entro1Settimana", "Entro2Settimane" })
+                foreach (string sName in Enum.GetNames(typeof(PresetDataConsegna)))
                 {
                     OnPropertyChanged("IsDataConsegna" + sName);
                 }
