@@ -134,10 +134,11 @@ namespace Camera_NET
         {
             var frame = new Bitmap(Resolution.Width, Resolution.Height);
             using (Graphics g = Graphics.FromImage(frame))
+            using (var font = new Font(FontFamily.GenericSansSerif, Resolution.Height / 10f))
             {
                 int iShade = DateTime.Now.Second * 4;
                 g.Clear(Color.FromArgb(40, iShade, 255 - iShade));
-                g.DrawString(DateTime.Now.ToString("HH:mm:ss.f"), new Font(FontFamily.GenericSansSerif, Resolution.Height / 10f), Brushes.White, 10, 10);
+                g.DrawString(DateTime.Now.ToString("HH:mm:ss.f"), font, Brushes.White, 10, 10);
             }
             m_Frame?.Dispose();
             m_Frame = frame;
