@@ -940,7 +940,7 @@ namespace WandCommonView
         private void BTN_ANNULLA_Click(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
-            this.m_ParentWnd.DialogResult = true;
+            this.m_ParentWnd.DialogResult = false;
         }
 
         private void BTN_CHIUDI_Click(object sender, RoutedEventArgs e)
