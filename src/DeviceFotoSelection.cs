@@ -301,8 +301,6 @@ namespace WandCommonView
 
         private void ApplicaCloudSettings()
         {
-            this.POPUP_CLOUD_SETTINGS.IsOpen = false;
-
             if (this.CloudSettings != null)
             {
                 this.CloudSettings.SaveState(this.m_sbResMsg);
@@ -315,18 +313,19 @@ namespace WandCommonView
                 }
             }
 
+            // Closed only after SaveState, because the Closed handler reloads unsaved settings.
+            this.POPUP_CLOUD_SETTINGS.IsOpen = false;
             this.SetupFileWatcher();
         }
 
         private void ApplicaWebCamSettings()
         {
-            this.POPUP_WEBCAM_SETTINGS.IsOpen = false;
-
             if (this.WebCamSettings != null)
             {
                 this.WebCamSettings.SaveState(this.m_sbResMsg);
             }
 
+            this.POPUP_WEBCAM_SETTINGS.IsOpen = false;
             this.SetupWebcamAppFileWatcher();
         }
 
