@@ -343,6 +343,7 @@ namespace WandCommonView
     {
       if (e.SelectionInfos != null)
       {
+        int iCountBefore = iSelectedCount;
         foreach (var SelectionInfo in e.SelectionInfos)
         {
           // The count lives across events and changes only by these deltas, starting from zero.
@@ -352,10 +353,11 @@ namespace WandCommonView
           // se la selezione aumenta oltre 2 items la annullo
           if (iSelectedCount > 2)
           {
-            // Example: with 2 rows selected, adding one gives 3, which is put back to 2 and the
-            // change is cancelled.
-            iSelectedCount = 2;
+            // Example: with 1 row selected, adding three gives 4; the change is cancelled and
+            // the count goes back to the 1 row that stays selected.
+            iSelectedCount = iCountBefore;
             e.Cancel = true;
+            break;
           }
         }
       }
