@@ -59,6 +59,9 @@ namespace WandCommonView
 		BitmapSource m_LastFotoTaken = null;
 
     Commessa m_COMMESSA = null;
+
+		[System.Runtime.InteropServices.DllImport("gdi32.dll")]
+		static extern bool DeleteObject(IntPtr hObject);
 		#endregion
 
     #region Public Properties
@@ -274,7 +277,11 @@ namespace WandCommonView
 				{ m_CAMERA_CLICK_PLAYER.Play();
         }
 
-				LastFotoTaken = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bmp.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(bmp.Width, bmp.Height));
+				// The GDI bitmap and the Bitmap are released once the BitmapSource holds the pixels.
+				IntPtr hBitmap = bmp.GetHbitmap();
+				LastFotoTaken = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(bmp.Width, bmp.Height));
+				DeleteObject(hBitmap);
+				bmp.Dispose();
 
 				Fotografia fotoScattata = new Fotografia();
         if (fotoScattata != null)
