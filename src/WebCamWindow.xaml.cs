@@ -211,7 +211,7 @@ namespace WandCommonView
 							// differs from the resolution the camera opened with. The recursive
 							// call passes a non-null resolution, so it skips rebuilding this list
 							// and cannot recurse again.
-							if (CameraResolutionSelectedIndex < m_CameraResolutions.Count && CameraResolutionSelectedIndex != nIndexFound)
+							if (CameraResolutionSelectedIndex >= 0 && CameraResolutionSelectedIndex < m_CameraResolutions.Count && CameraResolutionSelectedIndex != nIndexFound)
 							{ SetCamera(camera_moniker, m_CameraResolutions[CameraResolutionSelectedIndex]);
 							}
 
