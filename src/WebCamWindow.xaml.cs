@@ -309,6 +309,9 @@ namespace WandCommonView
 		{ if (WebCamSettings != null)
 			{ WebCamSettings.SaveState(m_sbResMsg);
 			}
+			if (m_sbResMsg.Length > 0)
+			{ MessageBox.Show(m_sbResMsg.ToString());
+			}
 			this.Close();
 		}
 
