@@ -305,9 +305,9 @@ namespace WandCommonView
             {
                 this.CloudSettings.SaveState(this.m_sbResMsg);
 
-                // Applying the settings reloads the whole folder when auto-load is on, replacing
-                // the images already in the list.
-                if (this.CloudSettings.IsEnabledAutoLoadImagesFromCloudFolder)
+                // Applying the settings reloads the whole folder when import and auto-load are on,
+                // replacing the images already in the list.
+                if (this.CloudSettings.IsEnabledImportFromCloud && this.CloudSettings.IsEnabledAutoLoadImagesFromCloudFolder)
                 {
                     this.LoadFromCloudFolder();
                 }
