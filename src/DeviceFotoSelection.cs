@@ -514,6 +514,7 @@ namespace WandCommonView
                 };
                 try
                 {
+                    this.m_WebCamAppProcess?.Dispose();
                     this.m_WebCamAppProcess = System.Diagnostics.Process.Start(this.WebCamSettings.WebcamAppLaunchCommand, this.WebCamSettings.WebcamAppLaunchCommandArgs);
                 }
                 catch (ObjectDisposedException invalExc)
