@@ -347,7 +347,7 @@ namespace WandCommonView
 
             /// <summary>
             /// Each load runs only if the previous one succeeded. Anything appended to
-            /// ResultMessage is shown, as Information when all succeeded and as Warning otherwise.
+            /// ResultMessage is shown once, as Information when all succeeded and as Warning otherwise.
             /// </summary>
             public bool PreLoadData()
             {
@@ -366,6 +366,7 @@ namespace WandCommonView
                 {
                     System.Windows.MessageBox.Show(ResultMessage.ToString(), ApplicationName, System.Windows.MessageBoxButton.OK,
                         bRes ? MessageBoxImage.Information : MessageBoxImage.Warning);
+                    ResultMessage.Length = 0;
                 }
 
                 return bRes;
