@@ -432,11 +432,15 @@ namespace WandCommonView
                 {
                     ResultMessage.AppendLine(Properties.Resources.USRMSGTXT_NOT_SUPPORTED_EXCEPTION_ON_IMAGE)
                                  .AppendLine(Properties.Resources.USRMSGTXT_DETTAGLIO).Append(fmtEx.Message);
+                    m_bSomeErrors = true;
+                    m_ResizeFotoBgndWrk.ReportProgress(++iProgressPercentage);
                 }
                 catch (ImageManagerException imEx)
                 {
                     ResultMessage.AppendLine(Properties.Resources.USRMSGTXT_NOT_SUPPORTED_EXCEPTION_ON_IMAGE)
                                  .AppendLine(Properties.Resources.USRMSGTXT_DETTAGLIO).Append(imEx.UserMessage);
+                    m_bSomeErrors = true;
+                    m_ResizeFotoBgndWrk.ReportProgress(++iProgressPercentage);
                 }
                 catch (System.InsufficientMemoryException)
                 {
@@ -450,10 +454,12 @@ namespace WandCommonView
                 }
                 catch (ArgumentOutOfRangeException)
                 {
+                    m_bSomeErrors = true;
                     break;
                 }
                 catch (IndexOutOfRangeException)
                 {
+                    m_bSomeErrors = true;
                     break;
                 }
             }
@@ -585,16 +591,22 @@ namespace WandCommonView
                 {
                     ResultMessage.AppendLine(Properties.Resources.USRMSGTXT_NOT_SUPPORTED_EXCEPTION_ON_IMAGE)
                                  .AppendLine(Properties.Resources.USRMSGTXT_DETTAGLIO).Append(fmtEx.Message);
+                    m_bSomeErrors = true;
+                    m_ResizeDocImgBgndWrk.ReportProgress(++iProgressPercentage);
                 }
                 catch (ImageManagerException imEx)
                 {
                     ResultMessage.AppendLine(Properties.Resources.USRMSGTXT_NOT_SUPPORTED_EXCEPTION_ON_IMAGE)
                                  .AppendLine(Properties.Resources.USRMSGTXT_DETTAGLIO).Append(imEx.UserMessage);
+                    m_bSomeErrors = true;
+                    m_ResizeDocImgBgndWrk.ReportProgress(++iProgressPercentage);
                 }
                 catch (System.NotSupportedException notSuppEx)
                 {
                     ResultMessage.AppendLine(Properties.Resources.USRMSGTXT_NOT_SUPPORTED_EXCEPTION_ON_IMAGE)
                                  .AppendLine(Properties.Resources.USRMSGTXT_DETTAGLIO).Append(notSuppEx.Message);
+                    m_bSomeErrors = true;
+                    m_ResizeDocImgBgndWrk.ReportProgress(++iProgressPercentage);
                 }
                 catch (System.InsufficientMemoryException)
                 {
@@ -608,10 +620,12 @@ namespace WandCommonView
                 }
                 catch (ArgumentOutOfRangeException)
                 {
+                    m_bSomeErrors = true;
                     break;
                 }
                 catch (IndexOutOfRangeException)
                 {
+                    m_bSomeErrors = true;
                     break;
                 }
             }
