@@ -785,7 +785,8 @@ namespace WandCommonView
                         DoResizeDocImg();
                     }
                 }
-                if (HasMessages)
+                // While a resize runs, its worker writes the messages and ResizeCompleted shows them.
+                if (IsDoingNothing && HasMessages)
                 {
                     MessageBox.Show(Messages, ApplicationName, MessageBoxButton.OK, m_bSomeErrors ? MessageBoxImage.Warning : MessageBoxImage.Information);
                     ResultMessage.Clear();
