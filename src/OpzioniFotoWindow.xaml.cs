@@ -348,6 +348,11 @@ namespace WandCommonView
                     }
                 }
                 Mouse.OverrideCursor = Cursors.Arrow;
+                // Without a worker, ResizeCompleted does not run to close the connection.
+                if (!IsResizingFoto)
+                {
+                    m_DataHandler.DbHandler.CloseOltreDbConn(false);
+                }
             }
         }
 
@@ -499,6 +504,10 @@ namespace WandCommonView
                     }
                 }
                 Mouse.OverrideCursor = Cursors.Arrow;
+                if (!IsResizingImmagini)
+                {
+                    m_DataHandler.DbHandler.CloseOltreDbConn(false);
+                }
             }
         }
 
