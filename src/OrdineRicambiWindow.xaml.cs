@@ -927,7 +927,7 @@ namespace WandCommonView
                 TBOX_SEARCH_FOR_DESCR,
                 ApplicatoFiltroVociOrdineRicCallBack);
 
-            return true;
+            return !HasErrors;
         }
         private void ApplicatoFiltroVociOrdiniRic()
         {
