@@ -1046,11 +1046,13 @@ namespace WandCommonView
                 else
                 {
                     // This runs only after both writes succeed, and it passes the first line of
-                    // the collection. Its result is not checked, and the next two lines replace
-                    // whatever it appended with the success text alone.
-                    m_DataHandler.UpdateFittizioOrdini(Commessa.VociOrdiniRicambi[0], ResultMessage);
-                    ResultMessage.Length = 0;
-                    ResultMessage.Append(UESSE.Touch.Resources.Properties.Resources.USRMSGTXT_MEM_OK);
+                    // the collection. When it succeeds the success text alone replaces the
+                    // messages; when it fails its own message stays.
+                    if (m_DataHandler.UpdateFittizioOrdini(Commessa.VociOrdiniRicambi[0], ResultMessage))
+                    {
+                        ResultMessage.Length = 0;
+                        ResultMessage.Append(UESSE.Touch.Resources.Properties.Resources.USRMSGTXT_MEM_OK);
+                    }
                 }
             }
 
