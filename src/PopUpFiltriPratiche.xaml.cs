@@ -219,6 +219,10 @@ namespace WandCommonView
                 // Filters are saved only when every date check passed, and only then is the caller
                 // told to apply them.
                 m_DataHandler.FiltriLavorazioni.SaveState(FiltriErrors);
+                if (FiltriErrors.Length > 0)
+                {   // The filters still apply; only their saving failed.
+                    MessageBox.Show(FiltriErrors.ToString(), "", MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
                 if (ApplicaFiltriCallerCallBack != null)
                 {
                     // The callback's return value is not used.
