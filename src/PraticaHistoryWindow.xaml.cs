@@ -239,6 +239,8 @@ namespace WandCommonView
     private void Window_Closed(object sender, EventArgs e)
     {
       SaveUserSettings();
+      // The static settings would otherwise keep every closed window alive through this handler.
+      Properties.Settings.Default.SettingsLoaded -= OnDefaultSettingsLoaded;
 
       if (!IsHosted)
       {
