@@ -361,7 +361,6 @@ namespace WandCommonView
             m_ResizeFotoBgndWrk = new BackgroundWorker();
             m_ResizeFotoBgndWrk.WorkerReportsProgress = true;
             m_ResizeFotoBgndWrk.WorkerSupportsCancellation = true;
-            m_ResizeFotoBgndWrk.WorkerReportsProgress = true;
 
             m_ResizeFotoBgndWrk.DoWork += new DoWorkEventHandler(ResizeSavedFotosAsync);
             m_ResizeFotoBgndWrk.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ResizeCompleted);
@@ -516,7 +515,6 @@ namespace WandCommonView
             m_ResizeDocImgBgndWrk = new BackgroundWorker();
             m_ResizeDocImgBgndWrk.WorkerReportsProgress = true;
             m_ResizeDocImgBgndWrk.WorkerSupportsCancellation = true;
-            m_ResizeDocImgBgndWrk.WorkerReportsProgress = true;
 
             m_ResizeDocImgBgndWrk.DoWork += new DoWorkEventHandler(ResizeSavedDocImgAsync);
             m_ResizeDocImgBgndWrk.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ResizeCompleted);

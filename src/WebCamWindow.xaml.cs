@@ -290,7 +290,7 @@ namespace WandCommonView
 					// Using the tick count gives consecutive snapshots different names.
 					fotoScattata.NomeOriginale = Properties.Resources.APPSTR_WEBCAM_SNAPSHOT_DESCR.Replace(Properties.Resources.APPSTR_PLACEHOLDER_PARAM1, System.DateTime.Now.Ticks.ToString());
 					fotoScattata.ImageSource = LastFotoTaken;
-					fotoScattata.IsNew = true; ;
+					fotoScattata.IsNew = true;
 					fotoScattata.IsItemDeletable = true;
 					Commessa.Fotografie.Add(fotoScattata);
 					// The default description is requested after the photo has been added to the
