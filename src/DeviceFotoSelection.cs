@@ -241,11 +241,11 @@ namespace WandCommonView
             var result = true;
             try
             {
-                var iDAS = ImageManager.CreateImageData(strFullPathfileName, out result, WandModel.Opzione.FOTO_RESOLUTION_1080, 128, false);
-                if (result && (iDAS != null))
+                var imageDatas = ImageManager.CreateImageData(strFullPathfileName, out result, WandModel.Opzione.FOTO_RESOLUTION_1080, 128, false);
+                if (result && (imageDatas != null))
                 {
                     // dovrebbe essere al massimo una sola immagine
-                    foreach (var idSingola in iDAS)
+                    foreach (var idSingola in imageDatas)
                     {
                         idSingola.IsItemSelezionato = bAddToLocalItemsControl;
 
@@ -469,11 +469,11 @@ namespace WandCommonView
                 return;
             }
 
-            foreach (var _fileName in fileSel)
+            foreach (var fileName in fileSel)
             {
                 // Keeps false once any file fails, so one bad file is enough to trigger the
                 // message box below.
-                dlgResult &= this.AddImage(_fileName, false, this.IsStandAloneMode);
+                dlgResult &= this.AddImage(fileName, false, this.IsStandAloneMode);
             }
 
             if (!dlgResult && !this.IsStandAloneMode && this.m_sbResMsg.Length > 0)
@@ -517,9 +517,9 @@ namespace WandCommonView
                     this.m_WebCamAppProcess?.Dispose();
                     this.m_WebCamAppProcess = System.Diagnostics.Process.Start(this.WebCamSettings.WebcamAppLaunchCommand, this.WebCamSettings.WebcamAppLaunchCommandArgs);
                 }
-                catch (ObjectDisposedException invalExc)
+                catch (ObjectDisposedException disposedExc)
                 {
-                    onExc(invalExc);
+                    onExc(disposedExc);
                 }
                 catch (InvalidOperationException invalExc)
                 {

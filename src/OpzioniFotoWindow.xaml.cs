@@ -651,7 +651,7 @@ namespace WandCommonView
         private void ResizeCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             m_DataHandler.DbHandler.CloseOltreDbConn(false);
-            bool bSomeErros = e.Error != null;
+            bool bWorkerError = e.Error != null;
 
             if (e.Error != null)
             {
@@ -660,7 +660,7 @@ namespace WandCommonView
 
             if (m_bAlmenoUnaImmagineProcessata)
             {
-                if (e.Cancelled || bSomeErros || m_bSomeErrors)
+                if (e.Cancelled || bWorkerError || m_bSomeErrors)
                 {
                     if (IsResizingFoto)
                     {

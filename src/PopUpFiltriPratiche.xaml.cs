@@ -229,12 +229,12 @@ namespace WandCommonView
                     ApplicaFiltriCallerCallBack.Invoke(true);
                 }
                 // Aggiorno il contenuto del campo di descrizione grafica
-                BindingExpression BindingExpToAbortion = TXTBLK_DETT_FILTRI.GetBindingExpression(TextBlock.TextProperty);
+                BindingExpression BindingExpDettFiltri = TXTBLK_DETT_FILTRI.GetBindingExpression(TextBlock.TextProperty);
                 // The summary text is refreshed after the caller has applied the filters. It may
                 // have no binding, hence the null check.
-                if (BindingExpToAbortion != null)
+                if (BindingExpDettFiltri != null)
                 {   // Aggiorna la property a cui si è legati
-                    BindingExpToAbortion.UpdateTarget();
+                    BindingExpDettFiltri.UpdateTarget();
                 }
             }
         }
