@@ -897,8 +897,8 @@ namespace WandCommonView
             m_sortdirFornit = ListSortDirection.Descending;
         }
         /// <summary>
-        /// This loads the lines for Commessa and attaches filtering. It always returns true. A
-        /// failed load is reported only through HasErrors and ResultMessage, and Window_Loaded then
+        /// This loads the lines for Commessa and attaches filtering. It returns false when the
+        /// load fails, which is also recorded in HasErrors and ResultMessage, and Window_Loaded then
         /// ends the dialog. It runs through PreLoadData, before the window loads.
         /// </summary>
         private bool SetupLbVociOrdiniRicambi()
